@@ -108,7 +108,7 @@ namespace ReadSPDocumentLibFileMetadata
         {
             // The base folder is two levels above the working directory. For example,
             // C:\App\bin\Debug gives C:/App, and the configured folder is appended after a '/'.
-            string[] appfolder = Directory.GetCurrentDirectory().Split('\\');
+            string[] appfolder = Directory.GetCurrentDirectory().Split(Path.DirectorySeparatorChar);
             string csvFilePath = string.Empty;
 
             // Any value other than PUBLIC, in any case, selects the private folder.

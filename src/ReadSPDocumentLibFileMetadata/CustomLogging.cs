@@ -20,7 +20,7 @@ namespace ReadSPDocumentLibFileMetadata
         {
             // Uses the same base as the CSV output: two folders above the working directory, then
             // "Output Files".
-            string[] appfolder = Directory.GetCurrentDirectory().Split('\\');
+            string[] appfolder = Directory.GetCurrentDirectory().Split(Path.DirectorySeparatorChar);
 
             string baseDirectory = string.Join("/", appfolder.Take(appfolder.Length - 2)) + "/";
 

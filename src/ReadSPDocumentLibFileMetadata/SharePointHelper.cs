@@ -198,8 +198,8 @@ namespace ReadSPDocumentLibFileMetadata
 
                                 if (!isfolderpresent)
                                 {
-                                    CustomLogging.LogMessage(TracingLevel.INFO, "Folder not found: " + inputFolderName);
-                                    Console.WriteLine("\nFolder not fount: " + inputFolderName);
+                                    CustomLogging.LogMessage(TracingLevel.INFO, "Folder not found: " + folderName);
+                                    Console.WriteLine("\nFolder not fount: " + folderName);
 
                                     //asking user to read folder name
                                     folderName = ReadFolderName();
@@ -207,14 +207,13 @@ namespace ReadSPDocumentLibFileMetadata
                                     {
                                         break;
                                     }
+                                    sharePointClientContext.verifyFolderonSP(folderName.Trim(), sharePointList.RootFolder.Folders, out isfolderpresent, out inputFolderName);
                                 }
 
                                 // User is trying search with subfolder
                                 if (!string.IsNullOrEmpty(SubFolderfolderName.Trim()))
                                 {
-                                    // The folder is looked up again by the current name. It may
-                                    // have been re-entered at line 172, which makes the Folder
-                                    // from line 164 stale.
+                                    // The folder is looked up again by the current name.
                                     sharePointClientContext.verifyFolderonSP(folderName.Trim(), sharePointList.RootFolder.Folders, out isfolderpresent, out Folder SubFolder);
 
                                     // The subfolder collection must be loaded before
@@ -228,8 +227,8 @@ namespace ReadSPDocumentLibFileMetadata
 
                                     if (!isSubfolderpresent)
                                     {
-                                        CustomLogging.LogMessage(TracingLevel.INFO, "Subfolder not found: " + SubFolderName);
-                                        Console.WriteLine("\nSubfolder not fount: " + SubFolderName);
+                                        CustomLogging.LogMessage(TracingLevel.INFO, "Subfolder not found: " + SubFolderfolderName);
+                                        Console.WriteLine("\nSubfolder not fount: " + SubFolderfolderName);
 
                                         //asking user to read subfolder name
                                         SubFolderfolderName = ReadSubfolderName(SubFolder.Folders);
@@ -301,7 +300,7 @@ namespace ReadSPDocumentLibFileMetadata
                                         SubFolderfolderName = FileNameContainSubFolder.Name;
                                     }
                                     Console.WriteLine("\nValidate file...." + FileNameinSubfolder + "\n");
-                                    Console.WriteLine("\nFile present in " + inputFolderName + "/" + SubFolderfolderName + "\n");
+                                    Console.WriteLine("\nFile present in " + folderName + "/" + SubFolderfolderName + "\n");
                                 }
                                 ReadFileMetadata(folderName, SubFolderfolderName, FileNameinSubfolder, accessSpecifier);
                             }
