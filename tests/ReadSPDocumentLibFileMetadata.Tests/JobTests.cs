@@ -2,7 +2,6 @@ using Microsoft.SharePoint.Client;
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using Xunit;
 
 namespace ReadSPDocumentLibFileMetadata.Tests
