@@ -34,7 +34,7 @@ namespace Microsoft.SharePoint.Client
         /// </summary>
         public void Load<T>(T clientObject, params Expression<Func<T, object>>[] retrievals) where T : ClientObject
         {
-            query.Add(clientObject.Retrieve);
+            AddQuery(clientObject.Retrieve);
         }
 
         internal void AddQuery(Action retrieve)
