@@ -35,6 +35,7 @@ namespace ReadSPDocumentLibFileMetadata
                 DataTableToCsv(dt, filePath + fileName + ".csv");
                 Console.WriteLine("File created success at : " + filePath + fileName + ".csv");
                 CustomLogging.LogMessage(TracingLevel.INFO,"File created success:  " + filePath + fileName + ".csv");
+                isFileWrite = true;
             }
             catch (Exception ex)
             {
@@ -42,9 +43,6 @@ namespace ReadSPDocumentLibFileMetadata
                 Console.WriteLine("Error in file creation : " + filePath + fileName + ".csv");
                 Console.WriteLine("Error Message : " + ex.Message + "\n");
             }
-            
-                isFileWrite = true;
-            
         }
         /// <summary>
         /// creating column header
@@ -94,6 +92,7 @@ namespace ReadSPDocumentLibFileMetadata
             catch (Exception ex)
             {
                 CustomLogging.LogMessage(TracingLevel.ERROR,ex.Message);
+                throw;
             }
         }
 

@@ -28,7 +28,8 @@ namespace ReadSPDocumentLibFileMetadata
             CustomLogging.LogMessage(TracingLevel.INFO,"Connecting to Sharepoint...Please wait....");
             try
             {
-                using (ClientContext clientContext = new ClientContext(siteurl))
+                // Not disposed here: the caller keeps the context for its later queries.
+                ClientContext clientContext = new ClientContext(siteurl);
                 {
                     // SharePointOnlineCredentials takes the password as a SecureString, so it is
                     // copied in one character at a time.
@@ -125,7 +126,7 @@ namespace ReadSPDocumentLibFileMetadata
                     flag = true;
                     SPDocumentLibrary = ConfigurationManager.AppSettings["SPPrivateDocumentLibrary"].ToString();
                 }
-                flag = true;
+                flag = !string.IsNullOrEmpty(SPSiteUrl) && !string.IsNullOrEmpty(SPDocumentLibrary);
             }
             catch (Exception ex)
             {

@@ -89,7 +89,7 @@ namespace ReadSPDocumentLibFileMetadata
                 {
                     Console.WriteLine("\n File specifier is not specified in current settings");
                     // This runs only when AccessSpecifier is missing from app settings. The value
-                    // read here then stays in the static field for later menu rounds.
+                    // read here then stays in the static field until option 2 picks another.
                     accessSpecifier = sharePointClientContext.ReadAccessSpecifier();
                     Console.WriteLine("File Specifier: " + accessSpecifier);
                 }
@@ -389,6 +389,7 @@ namespace ReadSPDocumentLibFileMetadata
                 try
                 {
                     bool isSPSITEURL = sharePointClientContext.GetSPSiteUrlWithDocumentLibrary(accessSPecifier.ToUpper(), out SPSiteUrl, out SPDocumentLibrary);
+                    accessSpecifier = accessSPecifier;
                     
                     if (!isSPSITEURL)
 
@@ -566,7 +567,7 @@ namespace ReadSPDocumentLibFileMetadata
         /// <summary>
         /// Asks for a top-level folder name until verifyFolderonSP finds it. It stores the reply in
         /// the static folderName. Returns "9" unchanged; otherwise it returns the name of the
-        /// matched folder.
+        /// matched folder, or an empty string after an error.
         /// </summary>
         public string ReadFolderName()
 
@@ -624,7 +625,7 @@ namespace ReadSPDocumentLibFileMetadata
             {
                 Console.WriteLine("Error while reading Folder Name: " + ex.Message);
             }
-            return inputFolderName.Name;
+            return inputFolderName != null ? inputFolderName.Name : string.Empty;
         }
 
         /// <summary>
@@ -784,29 +785,27 @@ namespace ReadSPDocumentLibFileMetadata
                         if (!string.IsNullOrEmpty(inputfileName))
                         {
                             
-                            // This uses a substring match, unlike the exact match in
-                            // ValidateInputFile. For example, "a.pdf" also matches "data.pdf". The
-                            // single result only tests whether anything matches; line 700 then
+                            // Only an exact name match counts, as in ValidateInputFile. The single
+                            // result only tests whether anything matches; the query below then
                             // takes every matching file, newest first.
-                            file = inputFile.Where(f => f.Name.Contains(inputfileName)).OrderByDescending(t => t.TimeLastModified).FirstOrDefault();
+                            file = inputFile.Where(f => f.Name == inputfileName).OrderByDescending(t => t.TimeLastModified).FirstOrDefault();
 
                             if (file == null)
                             {
                                 CustomLogging.LogMessage(TracingLevel.INFO, "File not found: " + inputfileName);
                                 Console.WriteLine("\nFile not found: " + inputfileName);
-                                // This prompt expects an exact name. The match that follows still
-                                // uses Contains, so more than that file can be exported.
+                                // This prompt expects an exact name, as does the match that follows.
                                 string fileNameUserRead = ReadFileName(inputFile);
                                 if (fileNameUserRead.Trim().ToString() == "9")
                                 {
                                     return;
                                 }
-                                files = inputFile.Where(f => f.Name.Contains(fileNameUserRead)).OrderByDescending(t => t.TimeLastModified);
+                                files = inputFile.Where(f => f.Name == fileNameUserRead).OrderByDescending(t => t.TimeLastModified);
                             }
                             else
                             {
 
-                                files = inputFile.Where(f => f.Name.Contains(inputfileName)).OrderByDescending(t => t.TimeLastModified);
+                                files = inputFile.Where(f => f.Name == inputfileName).OrderByDescending(t => t.TimeLastModified);
                             }                           
                         }
                         else
@@ -861,11 +860,11 @@ namespace ReadSPDocumentLibFileMetadata
                                     sbfileDownload.Append(SPSiteUrl);
                                     sbfileDownload.Append(privateFileUrlForDownload);
                                     sbfileDownload.Append(fl.ServerRelativeUrl);
-                                    // The full download address goes into the query string as it
-                                    // is, and the response body becomes the private download link.
+                                    // The full download address goes into the query string escaped,
+                                    // and the response body becomes the private download link.
                                     // This makes one web request per file, and a failure there
                                     // lands in the catch below.
-                                    Uri uri = new Uri("http://tinyurl.com/api-create.php?url=" + sbfileDownload.ToString());
+                                    Uri uri = new Uri("http://tinyurl.com/api-create.php?url=" + Uri.EscapeDataString(sbfileDownload.ToString()));
                                     WebClient webClient = new WebClient();
                                     string privateDownloadUrl = webClient.DownloadString(uri);
                                     // The public download link is built from the public view link,
@@ -916,10 +915,10 @@ namespace ReadSPDocumentLibFileMetadata
                                 catch (Exception)
                                 {
                                     CustomLogging.LogMessage(TracingLevel.ERROR, "Error in reading file: " + fl.Name);
-                                    // Any error on a single file ends the whole method. Rows
-                                    // already collected are never written, because the CSV step
-                                    // comes after the folder loop.
-                                    return;
+                                    Console.WriteLine("Error in reading file: " + fl.Name);
+                                    // An error on a single file leaves only its row out. The
+                                    // other files are still read and written.
+                                    continue;
                                    
                                 }
                             }

@@ -13,6 +13,7 @@ namespace Microsoft.SharePoint.Client
     public class ClientContext : IDisposable
     {
         private readonly List<Action> query = new List<Action>();
+        private bool disposed;
 
         public ClientContext(string webFullUrl)
         {
@@ -44,6 +45,8 @@ namespace Microsoft.SharePoint.Client
 
         public void ExecuteQuery()
         {
+            if (disposed)
+                throw new ObjectDisposedException(nameof(ClientContext));
             ExecutingWebRequest?.Invoke(this, new WebRequestEventArgs(new WebRequestExecutor((HttpWebRequest)WebRequest.Create(Url))));
             Action[] retrievals = query.ToArray();
             query.Clear();
@@ -60,6 +63,7 @@ namespace Microsoft.SharePoint.Client
 
         public void Dispose()
         {
+            disposed = true;
         }
     }
 

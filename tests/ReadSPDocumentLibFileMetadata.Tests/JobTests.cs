@@ -58,7 +58,7 @@ namespace ReadSPDocumentLibFileMetadata.Tests
         }
 
         [Fact]
-        public void Menu1_asks_again_for_a_folder_not_found_and_exports_the_file_from_its_subfolder()
+        public void Menu1_asks_again_for_a_folder_not_found_exports_the_file_from_its_subfolder_and_goes_on_with_the_specifier_of_menu2()
         {
             using (ProgramRun run = new ProgramRun("AccessSpecifier=Private", "folderName=Nope", "FileNameinSubfolder=b.txt"))
             {
@@ -76,6 +76,21 @@ namespace ReadSPDocumentLibFileMetadata.Tests
                 run.Send("y");
                 run.Expect("File created success");
                 run.Expect(Prompt);
+                run.Send("2");
+                run.Expect("Please enter file Specifier Public or Private: ");
+                run.Send("Public\r");
+                run.Expect("Enter Folder name: ");
+                run.Send("Reports\r");
+                run.Expect("Enter subfolder name: ");
+                run.Send("Sub1\r");
+                run.Expect("Enter file name with extension: ");
+                run.Send("a.txt\r");
+                run.Expect("File created success");
+                run.Expect(Prompt);
+                // No Y is asked now: the export is a Public one.
+                run.Send("1");
+                run.Expect("File created success at : " + run.AppBase + "/Output Files/Public/");
+                run.Expect(Prompt);
                 run.Send("3");
                 run.ExpectExit();
 
@@ -91,15 +106,15 @@ namespace ReadSPDocumentLibFileMetadata.Tests
         }
 
         [Fact]
-        public void Menu2_exports_every_file_whose_name_holds_the_validated_file_name()
+        public void Menu2_exports_the_file_of_the_validated_name_alone()
         {
             // No subfolder: the file is searched by its exact name across the subfolders first.
+            TestSite.ClearCsv("Public");
             string output = TestSite.WithConsole("Public\nReports\n\na\na.txt\n", () => new SharePointHelper().readCustomMenu());
 
             Assert.Contains("File not found in all subfolders from : Reports", output);
             string[] lines = TestSite.CsvLines(TestSite.AppBase, "Public");
-            Assert.Equal(new[] { "\"a.txt\"", "\"data.txt\"" }, lines.Skip(1).Select(l => l.Split(',')[0]).OrderBy(n => n));
-            string[] row = lines.Single(l => l.StartsWith("\"a.txt\"")).Split(new[] { "\",\"" }, StringSplitOptions.None);
+            string[] row = lines.Skip(1).Single().Split(new[] { "\",\"" }, StringSplitOptions.None);
             Assert.Equal("Say \"\"hi\"\", then go", row[2]);
             Assert.Equal("Public", row[3]);
             Assert.Equal("https://example.sharepoint.com/sites/Public/Documents/Reports/Sub1/a.txt", row[4]);

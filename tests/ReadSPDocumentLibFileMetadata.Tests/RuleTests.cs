@@ -2,6 +2,7 @@ using FileHelper;
 using Microsoft.SharePoint.Client;
 using ReadSPDocumentLibFileMetadata.Models;
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Net;
@@ -39,6 +40,47 @@ namespace ReadSPDocumentLibFileMetadata.Tests
                 "\"Title\",\"FileGUID__c\",\"Description\",\"GNT__Classification__c\",\"PrivateViewURL__c\",\"PublicViewURL__c\",\"PrivateDownloadURL__c\",\"PublicDownloadURL__c\",\"LinkedEntity\",\"Contenturl\",\"SHAREPOINTVIEWURL__C\"",
                 "\"a,\"\"b\"\"\",\"\",\"\",\"\",\"\",\"\",\"\",\"\",\"\",\"\",\"\"",
             }, System.IO.File.ReadAllLines(csv));
+        }
+
+        [Fact]
+        public void Csv_write_that_fails_is_reported_and_not_taken_for_written()
+        {
+            csvFileHelper helper = new csvFileHelper();
+            Directory.CreateDirectory(Path.Combine(TestSite.Root, "taken.csv"));
+            bool written = true;
+
+            string output = TestSite.WithConsole("", () => helper.writeMetadatainCSV(helper.GetColumnHeader(new MetadataFileSpecifier()), TestSite.Root + "/", "taken", out written));
+
+            Assert.False(written);
+            Assert.Contains("Error in file creation", output);
+            Assert.DoesNotContain("File created success", output);
+        }
+
+        [Fact]
+        public void Export_leaves_out_only_the_file_that_fails_and_sends_each_download_address_whole()
+        {
+            // Sub1 holds Q&A.txt, a.txt and data.txt, read in that order; the shortener fails all but the first.
+            TestSite.ClearCsv("Public");
+            IWebProxy shortener = WebRequest.DefaultWebProxy;
+            string output;
+            using (StatusServer server = new StatusServer(200, 500))
+            {
+                WebRequest.DefaultWebProxy = new WebProxy(server.Url);
+                try
+                {
+                    output = TestSite.WithConsole("Public\nReports\nSub1\n\n", () => new SharePointHelper().readCustomMenu());
+                }
+                finally
+                {
+                    WebRequest.DefaultWebProxy = shortener;
+                }
+                Assert.Contains(PublicSite + "/_layouts/15/download.aspx?SourceUrl=/sites/Public/Documents/Reports/Sub1/Q&A.txt", server.Urls);
+            }
+
+            Assert.Contains("Error in reading file: a.txt", output);
+            string[] lines = TestSite.CsvLines(TestSite.AppBase, "Public");
+            Assert.Equal(2, lines.Length);
+            Assert.StartsWith("\"Q&A.txt\"", lines[1]);
         }
 
         [Fact]
@@ -104,11 +146,12 @@ namespace ReadSPDocumentLibFileMetadata.Tests
     sealed class StatusServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
-        private readonly string url = "http://localhost:" + TestSite.FreePort() + "/";
+        private readonly int port = TestSite.FreePort();
 
         public StatusServer(params int[] statuses)
         {
-            listener.Prefixes.Add(url);
+            // The "+" prefix answers requests sent through it as a proxy too.
+            listener.Prefixes.Add("http://+:" + port + "/");
             listener.Start();
             new Thread(() =>
             {
@@ -117,6 +160,7 @@ namespace ReadSPDocumentLibFileMetadata.Tests
                     while (true)
                     {
                         HttpListenerContext request = listener.GetContext();
+                        Urls.Add(request.Request.QueryString["url"]);
                         request.Response.StatusCode = statuses[Math.Min(Requests++, statuses.Length - 1)];
                         request.Response.Close();
                     }
@@ -129,12 +173,19 @@ namespace ReadSPDocumentLibFileMetadata.Tests
 
         public int Requests { get; private set; }
 
+        public string Url => "http://localhost:" + port + "/";
+
+        /// <summary>
+        /// The url parameter of each request, as the shortener reads it.
+        /// </summary>
+        public List<string> Urls { get; } = new List<string>();
+
         public ClientContext Context()
         {
             ClientContext context = new ClientContext("https://example.sharepoint.com/sites/Public");
             context.ExecutingWebRequest += (sender, e) =>
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
                 request.Proxy = null;
                 request.GetResponse().Close();
             };

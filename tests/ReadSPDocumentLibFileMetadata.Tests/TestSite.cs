@@ -33,6 +33,7 @@ namespace ReadSPDocumentLibFileMetadata.Tests
                 Write(Path.Combine(library, "Reports", "Sub1", "a.txt"), "a");
                 Write(Path.Combine(library, "Reports", "Sub1", "a.txt.fields"), "Description=Say \"hi\", then go\nClassification=" + site);
                 Write(Path.Combine(library, "Reports", "Sub1", "data.txt"), "data");
+                Write(Path.Combine(library, "Reports", "Sub1", "Q&A.txt"), "q");
                 Write(Path.Combine(library, "Reports", "Sub2", "b.txt"), "b");
                 Write(Path.Combine(library, "Other", "X", "c.txt"), "c");
             }
@@ -84,6 +85,14 @@ namespace ReadSPDocumentLibFileMetadata.Tests
         public static string[] CsvLines(string appBase, string folder)
         {
             return File.ReadAllLines(Directory.GetFiles(Path.Combine(appBase, "Output Files", folder), "*.csv").Single());
+        }
+
+        public static void ClearCsv(string folder)
+        {
+            string csvFolder = Path.Combine(AppBase, "Output Files", folder);
+            if (Directory.Exists(csvFolder))
+                foreach (string csv in Directory.GetFiles(csvFolder, "*.csv"))
+                    File.Delete(csv);
         }
 
         private static void Write(string path, string text)
