@@ -77,11 +77,11 @@ namespace ReadSPDocumentLibFileMetadata
             fileContent.AppendLine(string.Join(",", headers));
             try
             {
-                foreach (var row in dt.Rows)
+                foreach (DataRow row in dt.Rows)
                 {
                     // Fields are quoted the same way. A DBNull value is written as "" because its
                     // ToString is empty.
-                    var fields = ((DataRow)row).ItemArray.Select(field => "\"" + field.ToString().Replace("\"", "\"\"") + "\"").ToArray();
+                    var fields = row.ItemArray.Select(field => "\"" + field.ToString().Replace("\"", "\"\"") + "\"").ToArray();
                     fileContent.AppendLine(string.Join(",", fields));
                 }
 
@@ -120,13 +120,9 @@ namespace ReadSPDocumentLibFileMetadata
                 csvFilePath = string.Join("/", appfolder.Take(appfolder.Length - 2)) + "/" + PrivateCSVFilePath;
             }
             //csv output folder
-            var path = Path.Combine(csvFilePath);
-
-            bool isExists = Directory.Exists(path);
-
             // CreateDirectory also creates any missing parent folders.
-            if (!isExists)
-                Directory.CreateDirectory(path);
+            if (!Directory.Exists(csvFilePath))
+                Directory.CreateDirectory(csvFilePath);
 
 
             return csvFilePath;

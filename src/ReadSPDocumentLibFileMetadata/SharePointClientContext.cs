@@ -34,7 +34,7 @@ namespace ReadSPDocumentLibFileMetadata
                     // SharePointOnlineCredentials takes the password as a SecureString, so it is
                     // copied in one character at a time.
                     SecureString securedPassword = new SecureString();
-                    foreach (char pass in password.ToCharArray())
+                    foreach (char pass in password)
                         securedPassword.AppendChar(pass);
 
                     clientContext.Credentials = new SharePointOnlineCredentials(loginUserName, securedPassword);
@@ -96,7 +96,7 @@ namespace ReadSPDocumentLibFileMetadata
                         Console.WriteLine(" Please put valid Site URL in App.config file and rerun the application.");
                         return false;
                     }
-                    SPSiteUrl += ConfigurationManager.AppSettings["PublicsiteUrl"].ToString();
+                    SPSiteUrl += ConfigurationManager.AppSettings["PublicsiteUrl"];
                     if (string.IsNullOrEmpty(ConfigurationManager.AppSettings["SPPublicDocumentLibrary"].ToString()))
                     {
                         Console.WriteLine("\n SP Document Library name is not specified in current settings.");
@@ -104,7 +104,7 @@ namespace ReadSPDocumentLibFileMetadata
                         return false;
                     }
                     flag = true;
-                    SPDocumentLibrary = ConfigurationManager.AppSettings["SPPublicDocumentLibrary"].ToString();
+                    SPDocumentLibrary = ConfigurationManager.AppSettings["SPPublicDocumentLibrary"];
                 }
                 else if (accessSpecifier == strPrivate)
                 {
@@ -115,7 +115,7 @@ namespace ReadSPDocumentLibFileMetadata
                         return false;
                     }
                     flag = true;
-                    SPSiteUrl += ConfigurationManager.AppSettings["PrivatesiteUrl"].ToString();
+                    SPSiteUrl += ConfigurationManager.AppSettings["PrivatesiteUrl"];
                     if (string.IsNullOrEmpty(ConfigurationManager.AppSettings["SPPrivateDocumentLibrary"].ToString()))
                     {
                         flag = false;
@@ -124,7 +124,7 @@ namespace ReadSPDocumentLibFileMetadata
                         return false;
                     }
                     flag = true;
-                    SPDocumentLibrary = ConfigurationManager.AppSettings["SPPrivateDocumentLibrary"].ToString();
+                    SPDocumentLibrary = ConfigurationManager.AppSettings["SPPrivateDocumentLibrary"];
                 }
                 flag = !string.IsNullOrEmpty(SPSiteUrl) && !string.IsNullOrEmpty(SPDocumentLibrary);
             }
@@ -152,12 +152,12 @@ namespace ReadSPDocumentLibFileMetadata
             try
             {
                 Console.Write("\n Please enter file Specifier Public or Private: ");
-                SPAccessSpecifier = Console.ReadLine().ToString().Trim();
+                SPAccessSpecifier = Console.ReadLine().Trim();
                 // Blank input prompts again.
                 while (string.IsNullOrEmpty(SPAccessSpecifier.Trim()))
                 {
                     Console.Write("\n Please enter file Specifier Public or Private: ");
-                    SPAccessSpecifier = Console.ReadLine().ToString().Trim();
+                    SPAccessSpecifier = Console.ReadLine().Trim();
                 }
                 while (!string.IsNullOrEmpty(SPAccessSpecifier.Trim()))
                 {
@@ -168,11 +168,11 @@ namespace ReadSPDocumentLibFileMetadata
                     else
                     {
                         Console.Write("\n Please enter file Specifier Public or Private: ");
-                        SPAccessSpecifier = Console.ReadLine().ToString().Trim();
+                        SPAccessSpecifier = Console.ReadLine().Trim();
                         while (string.IsNullOrEmpty(SPAccessSpecifier.Trim()))
                         {
                             Console.Write("\n Please enter file Specifier Public or Private: ");
-                            SPAccessSpecifier = Console.ReadLine().ToString().Trim();
+                            SPAccessSpecifier = Console.ReadLine().Trim();
                         }
                     }
                 }
@@ -180,7 +180,7 @@ namespace ReadSPDocumentLibFileMetadata
             }
             catch (Exception ex)
             {
-                // Console.ReadLine returns null at end of input. ToString then throws, and the
+                // Console.ReadLine returns null at end of input. Trim then throws, and the
                 // method returns an empty string.
                 CustomLogging.LogMessage(TracingLevel.INFO, ex.Message);
                 CustomLogging.LogMessage(TracingLevel.ERROR, ex.StackTrace);
@@ -242,12 +242,12 @@ namespace ReadSPDocumentLibFileMetadata
             {
                 // false requests a view-only link rather than an edit link. Its Value is filled
                 // only after the query runs.
-                ClientResult<string> publicOrgLink = Web.CreateAnonymousLink(clientContext, filePath.ToString(), false);
+                ClientResult<string> publicOrgLink = Web.CreateAnonymousLink(clientContext, filePath, false);
                 clientContext.ExecuteQueryWithIncrementalRetry(3, 3);
 
                 if (!string.IsNullOrEmpty(publicOrgLink.Value.ToString()))
                 {
-                    publicURL = publicOrgLink.Value.ToString();
+                    publicURL = publicOrgLink.Value;
                 }
             }
             catch (Exception ex)

@@ -184,7 +184,7 @@ namespace ReadSPDocumentLibFileMetadata
                                 folderName = ReadFolderName();
                                 // A reply of "9" leaves the switch, and the do-loop shows the menu
                                 // again.
-                                if (folderName.Trim().ToString() == "9")
+                                if (folderName.Trim() == "9")
                                 {
                                     break;
                                 }
@@ -203,7 +203,7 @@ namespace ReadSPDocumentLibFileMetadata
 
                                     //asking user to read folder name
                                     folderName = ReadFolderName();
-                                    if (folderName.Trim().ToString() == "9")
+                                    if (folderName.Trim() == "9")
                                     {
                                         break;
                                     }
@@ -232,7 +232,7 @@ namespace ReadSPDocumentLibFileMetadata
 
                                         //asking user to read subfolder name
                                         SubFolderfolderName = ReadSubfolderName(SubFolder.Folders);
-                                        if (SubFolderfolderName.Trim().ToString() == "9")
+                                        if (SubFolderfolderName.Trim() == "9")
                                         {
                                             break;
                                         }
@@ -255,12 +255,12 @@ namespace ReadSPDocumentLibFileMetadata
                                     {
                                         Console.WriteLine("File not found in all subfolders from : " + folderName);
                                         Console.Write("\nPlease enter correct file name with extension: ");
-                                        FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+                                        FileNameinSubfolder = Console.ReadLine().Trim();
 
                                         while (string.IsNullOrEmpty(FileNameinSubfolder.Trim()))
                                         {
                                             Console.Write("Please enter correct file name with extension: ");
-                                            FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+                                            FileNameinSubfolder = Console.ReadLine().Trim();
                                         }
 
                                         while (!string.IsNullOrEmpty(FileNameinSubfolder.Trim()))
@@ -276,12 +276,12 @@ namespace ReadSPDocumentLibFileMetadata
                                             if (validFile == null)
                                             {
                                                 Console.Write("Please enter correct file name with extension: ");
-                                                FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+                                                FileNameinSubfolder = Console.ReadLine().Trim();
 
                                                 while (string.IsNullOrEmpty(FileNameinSubfolder.Trim()))
                                                 {
                                                     Console.Write("Please enter correct file name with extension: ");
-                                                    FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+                                                    FileNameinSubfolder = Console.ReadLine().Trim();
                                                 }
                                             }
                                             else
@@ -364,11 +364,11 @@ namespace ReadSPDocumentLibFileMetadata
                 
 
                 Console.Write("\n \nPlease enter file Specifier Public or Private: ");
-                string accessSPecifier = Console.ReadLine().ToString().Trim();
+                string accessSPecifier = Console.ReadLine().Trim();
                 while (string.IsNullOrEmpty(accessSPecifier.Trim()))
                 {
                     Console.WriteLine("\n Please enter file Specifier Public or Private: ");
-                    accessSPecifier = Console.ReadLine().ToString().Trim();
+                    accessSPecifier = Console.ReadLine().Trim();
                 }
 
                 while (!string.IsNullOrEmpty(accessSPecifier.Trim()))
@@ -378,7 +378,7 @@ namespace ReadSPDocumentLibFileMetadata
                     if (accessSPecifier.ToLower().Trim() != "public" && accessSPecifier.ToLower().Trim() != "private")
                     {
                         Console.Write("\n Please enter file Specifier Public or Private: ");
-                        accessSPecifier = Console.ReadLine().ToString().Trim();
+                        accessSPecifier = Console.ReadLine().Trim();
                     }
                     else
                     {
@@ -435,7 +435,7 @@ namespace ReadSPDocumentLibFileMetadata
                 clientContext.ExecuteQueryWithIncrementalRetry(3, 3);
                 //Read folder name
                 string foldName = ReadFolderName();
-                if (foldName.Trim().ToString() == "9")
+                if (foldName.Trim() == "9")
                 {
                     return;
                 }
@@ -449,7 +449,7 @@ namespace ReadSPDocumentLibFileMetadata
 
                 //Read subfolder name
                 string SubfoldName = ReadSubfolderName(folderName.Folders);
-                if (SubfoldName.Trim().ToString() == "9")
+                if (SubfoldName.Trim() == "9")
                 {
                     return;
                 }
@@ -466,7 +466,7 @@ namespace ReadSPDocumentLibFileMetadata
                     //User seleted file....
 
                     string filenameRead = ReadFileName(subfolderName.Files);
-                    if (filenameRead.Trim().ToString() == "9")
+                    if (filenameRead.Trim() == "9")
                     {
                         return;
                     }
@@ -475,7 +475,7 @@ namespace ReadSPDocumentLibFileMetadata
 
                 {
                     Console.Write("Enter file name with extension: ");
-                    FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+                    FileNameinSubfolder = Console.ReadLine().Trim();
                     if (!string.IsNullOrEmpty(FileNameinSubfolder))
                     {
                         Console.WriteLine("Validating file...." + FileNameinSubfolder + "\n");
@@ -489,7 +489,7 @@ namespace ReadSPDocumentLibFileMetadata
                         {
                             Console.WriteLine("File not found in all subfolders from : " + folderName.Name);
                             Console.Write("\nPlease enter correct file name with extension: ");
-                            FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+                            FileNameinSubfolder = Console.ReadLine().Trim();
                             while (!string.IsNullOrEmpty(FileNameinSubfolder.Trim()))
                             {
                                 if (FileNameinSubfolder.Trim() == "9")
@@ -500,7 +500,7 @@ namespace ReadSPDocumentLibFileMetadata
                                 if (validFile == null)
                                 {
                                     Console.WriteLine("Please Enter correct file name with extension: ");
-                                    FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+                                    FileNameinSubfolder = Console.ReadLine().Trim();
                                 }
                                 else
                                 {
@@ -539,7 +539,7 @@ namespace ReadSPDocumentLibFileMetadata
         {
             File file = null;
             Console.Write("Enter file name with extension: ");
-            FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+            FileNameinSubfolder = Console.ReadLine().Trim();
 
             while (!string.IsNullOrEmpty(FileNameinSubfolder.Trim()))
             {
@@ -553,7 +553,7 @@ namespace ReadSPDocumentLibFileMetadata
                 if (file == null)
                 {
                     Console.WriteLine("Please Enter correct file name with extension: ");
-                    FileNameinSubfolder = Console.ReadLine().ToString().Trim();
+                    FileNameinSubfolder = Console.ReadLine().Trim();
                 }
                 else
                 {
@@ -581,13 +581,13 @@ namespace ReadSPDocumentLibFileMetadata
                 clientContext.ExecuteQueryWithIncrementalRetry(3, 3);
                 FolderCollection inputFolder = sharePointList.RootFolder.Folders;
                 Console.Write("\nEnter Folder name: ");
-                folderName = Console.ReadLine().ToString().Trim();
+                folderName = Console.ReadLine().Trim();
 
                 // Empty replies are refused here. Only "9" or a valid name leaves the loop.
                 while (string.IsNullOrEmpty(folderName.Trim()))
                 {
                     Console.WriteLine("Folder name should not be empty.");
-                    folderName = Console.ReadLine().ToString().Trim();
+                    folderName = Console.ReadLine().Trim();
                 }
 
 
@@ -604,12 +604,12 @@ namespace ReadSPDocumentLibFileMetadata
                     if (!isFolder)
                     {
                         Console.Write("Please Enter correct Folder name: ");
-                        folderName = Console.ReadLine().ToString().Trim();
+                        folderName = Console.ReadLine().Trim();
 
                         while (string.IsNullOrEmpty(folderName.Trim()))
                         {
                             Console.WriteLine("Folder name should not be empty.");
-                            folderName = Console.ReadLine().ToString().Trim();
+                            folderName = Console.ReadLine().Trim();
                         }
                     }
                     else
@@ -638,7 +638,7 @@ namespace ReadSPDocumentLibFileMetadata
         {
             Folder inputFolderName = null ;
             Console.Write("Enter subfolder name: ");
-            SubFolderfolderName = Console.ReadLine().ToString().Trim();
+            SubFolderfolderName = Console.ReadLine().Trim();
 
             while (!string.IsNullOrEmpty(SubFolderfolderName.Trim()))
             {
@@ -652,7 +652,7 @@ namespace ReadSPDocumentLibFileMetadata
                 if (inputFolderName == null)
                 {
                     Console.Write("Please Enter correct subfolder name: ");
-                    SubFolderfolderName = Console.ReadLine().ToString().Trim();
+                    SubFolderfolderName = Console.ReadLine().Trim();
                 }
                 else
                 {
@@ -796,7 +796,7 @@ namespace ReadSPDocumentLibFileMetadata
                                 Console.WriteLine("\nFile not found: " + inputfileName);
                                 // This prompt expects an exact name, as does the match that follows.
                                 string fileNameUserRead = ReadFileName(inputFile);
-                                if (fileNameUserRead.Trim().ToString() == "9")
+                                if (fileNameUserRead.Trim() == "9")
                                 {
                                     return;
                                 }
@@ -965,7 +965,7 @@ namespace ReadSPDocumentLibFileMetadata
                         catch (Exception)
 
                         {
-                            CustomLogging.LogMessage(TracingLevel.ERROR, "Error in writing file: " + folderName.ToString());
+                            CustomLogging.LogMessage(TracingLevel.ERROR, "Error in writing file: " + folderName);
                             return;
                         }
 
