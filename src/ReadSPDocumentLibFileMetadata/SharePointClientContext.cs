@@ -208,10 +208,8 @@ namespace ReadSPDocumentLibFileMetadata
                 // if document is public
                 if (!string.IsNullOrEmpty(publicLink))
                 {
-                    string brieflinkpublic = publicLink;
-
-                    publicDownloadURL = brieflinkpublic;
-                    string[] lastpart = brieflinkpublic.Split('/');
+                    publicDownloadURL = publicLink;
+                    string[] lastpart = publicLink.Split('/');
                     fullPublicFileDownloadUrl+= SPSiteUrl + uploadedPublicFileUrlForDownload;
                     fullPublicFileDownloadUrl += lastpart[6];
                 }

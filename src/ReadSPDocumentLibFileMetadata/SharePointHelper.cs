@@ -9,7 +9,6 @@ using System.Data;
 using System.Linq;
 using System.Net;
 using System.Text;
-using csvFileHelper = ReadSPDocumentLibFileMetadata.csvFileHelper;
 
 namespace ReadSPDocumentLibFileMetadata
 {
@@ -218,8 +217,7 @@ namespace ReadSPDocumentLibFileMetadata
 
                                     // The subfolder collection must be loaded before
                                     // verifyFolderonSP can compare names in it.
-                                    FolderCollection inputSubFolder = SubFolder.Folders;
-                                    clientContext.Load(inputSubFolder);
+                                    clientContext.Load(SubFolder.Folders);
                                     clientContext.ExecuteQueryWithIncrementalRetry(3, 30000);
 
 
@@ -441,31 +439,29 @@ namespace ReadSPDocumentLibFileMetadata
                 }
                 // ReadFolderName returns the name of a folder it already validated, so this lookup
                 // only fetches the Folder object.
-                sharePointClientContext.verifyFolderonSP(foldName.Trim(), sharePointList.RootFolder.Folders, out bool isfolderPresent, out Folder foldobj);
+                sharePointClientContext.verifyFolderonSP(foldName.Trim(), sharePointList.RootFolder.Folders, out bool isfolderPresent, out Folder folder);
 
-                Folder folderName = foldobj;
-                clientContext.Load(folderName.Folders);
+                clientContext.Load(folder.Folders);
                 clientContext.ExecuteQueryWithIncrementalRetry(3, 30000);
 
                 //Read subfolder name
-                string SubfoldName = ReadSubfolderName(folderName.Folders);
+                string SubfoldName = ReadSubfolderName(folder.Folders);
                 if (SubfoldName.Trim() == "9")
                 {
                     return;
                 }
-                sharePointClientContext.verifyFolderonSP(SubfoldName.Trim(), folderName.Folders, out bool isSubfolderPresent, out Folder SubFolderNameobj);
+                sharePointClientContext.verifyFolderonSP(SubfoldName.Trim(), folder.Folders, out bool isSubfolderPresent, out Folder subfolder);
 
-                Folder subfolderName = SubFolderNameobj;
                 // This is null when the subfolder prompt got an empty reply. In that case the file
                 // is searched across all subfolders instead.
-                if (subfolderName != null)
+                if (subfolder != null)
 
                 {
-                    clientContext.Load(subfolderName.Files);
+                    clientContext.Load(subfolder.Files);
                     clientContext.ExecuteQueryWithIncrementalRetry(3, 30000);
                     //User seleted file....
 
-                    string filenameRead = ReadFileName(subfolderName.Files);
+                    string filenameRead = ReadFileName(subfolder.Files);
                     if (filenameRead.Trim() == "9")
                     {
                         return;
@@ -479,15 +475,15 @@ namespace ReadSPDocumentLibFileMetadata
                     if (!string.IsNullOrEmpty(FileNameinSubfolder))
                     {
                         Console.WriteLine("Validating file...." + FileNameinSubfolder + "\n");
-                        clientContext.Load(folderName.Folders);
+                        clientContext.Load(folder.Folders);
                         clientContext.ExecuteQueryWithIncrementalRetry(3, 30000);
 
-                        FolderCollection inputSubFolder = folderName.Folders;
+                        FolderCollection inputSubFolder = folder.Folders;
                         ValidateInputFile(inputSubFolder, FileNameinSubfolder, out File validFile, out Folder subfolderwithfileName);
 
                         if (validFile == null)
                         {
-                            Console.WriteLine("File not found in all subfolders from : " + folderName.Name);
+                            Console.WriteLine("File not found in all subfolders from : " + folder.Name);
                             Console.Write("\nPlease enter correct file name with extension: ");
                             FileNameinSubfolder = Console.ReadLine().Trim();
                             while (!string.IsNullOrEmpty(FileNameinSubfolder.Trim()))
@@ -516,9 +512,8 @@ namespace ReadSPDocumentLibFileMetadata
                         }
                     }
                 }
-                // This reads the static field, because the local folderName declared at line 384
-                // hides it. ReadFolderName updates that field, so it holds the name just entered.
-                ReadFileMetadata(SharePointHelper.folderName, SubFolderfolderName, FileNameinSubfolder, accessSPecifier);
+                // ReadFolderName updates folderName, so it holds the name just entered.
+                ReadFileMetadata(folderName, SubFolderfolderName, FileNameinSubfolder, accessSPecifier);
             }
             catch (Exception ex)
             {
@@ -579,7 +574,6 @@ namespace ReadSPDocumentLibFileMetadata
 
                 clientContext.Load(sharePointList.RootFolder.Folders);
                 clientContext.ExecuteQueryWithIncrementalRetry(3, 3);
-                FolderCollection inputFolder = sharePointList.RootFolder.Folders;
                 Console.Write("\nEnter Folder name: ");
                 folderName = Console.ReadLine().Trim();
 
@@ -599,8 +593,7 @@ namespace ReadSPDocumentLibFileMetadata
                         return folderName;
                     }
 
-                    bool isFolder = sharePointClientContext.verifyFolderonSP(folderName.Trim(), sharePointList.RootFolder.Folders,out bool isFoldervalid, out Folder outputFolder);
-                    inputFolderName = outputFolder;
+                    bool isFolder = sharePointClientContext.verifyFolderonSP(folderName.Trim(), sharePointList.RootFolder.Folders,out bool isFoldervalid, out inputFolderName);
                     if (!isFolder)
                     {
                         Console.Write("Please Enter correct Folder name: ");
@@ -707,8 +700,7 @@ namespace ReadSPDocumentLibFileMetadata
                     // sequence of Folder, depending on whether a subfolder was named.
                     dynamic allSubFolder = null;
 
-                    sharePointClientContext.verifyFolderonSP(inputfolderName.Trim(), sharePointList.RootFolder.Folders, out bool isFolderValid, out Folder folderNameValid);
-                    folName = folderNameValid;
+                    sharePointClientContext.verifyFolderonSP(inputfolderName.Trim(), sharePointList.RootFolder.Folders, out bool isFolderValid, out folName);
 
 
                     if (!isFolderValid)
@@ -730,7 +722,7 @@ namespace ReadSPDocumentLibFileMetadata
                     if (!string.IsNullOrEmpty(inputSubFolderName))
                     {
                         
-                        sharePointClientContext.verifyFolderonSP(inputSubFolderName.Trim(), Subfolders, out bool isSubfolderpresent, out Folder inputSubFolder);
+                        sharePointClientContext.verifyFolderonSP(inputSubFolderName.Trim(), Subfolders, out bool isSubfolderpresent, out subfolderName);
                         if (!isSubfolderpresent)
                         {
                             CustomLogging.LogMessage(TracingLevel.INFO, "Subfolder not found: " + inputSubFolderName);
@@ -738,7 +730,6 @@ namespace ReadSPDocumentLibFileMetadata
                             return;
 
                         }
-                        subfolderName = inputSubFolder;
                         // With a subfolder named, the loop below covers only folders with that
                         // exact name. Otherwise it covers every direct subfolder of the folder.
                         allSubFolder = Subfolders.Where(f => f.Name == subfolderName.Name).OrderByDescending(t => t.TimeLastModified);
@@ -757,8 +748,7 @@ namespace ReadSPDocumentLibFileMetadata
                     // them by name.
                     MetadataFileSpecifier metadataFileSpecifier = new MetadataFileSpecifier();
 
-                    DataTable csvTable = new DataTable();
-                    csvTable = csvFileHelper.GetColumnHeader(metadataFileSpecifier);
+                    DataTable csvTable = csvFileHelper.GetColumnHeader(metadataFileSpecifier);
 
                     int intCounter = 0;
                     foreach (Folder SFolderName in allSubFolder)
@@ -845,14 +835,12 @@ namespace ReadSPDocumentLibFileMetadata
                                     clientContext.Load(fl.ListItemAllFields, item => item["Description"], item => item["Classification"]);
                                     clientContext.Load(fl.ListItemAllFields);
                                     clientContext.ExecuteQueryWithIncrementalRetry(3, 30000);
-                                    ListItem items = fl.ListItemAllFields;
 
                                     #endregion
 
                                     string publicDownloadUrl = string.Empty;
                                     string privateViewURL = new Uri(clientContext.Url).GetLeftPart(UriPartial.Authority) + fl.ServerRelativeUrl;
-                                    string publicViewUrl = sharePointClientContext.GeneratePublicURL(clientContext, privateViewURL, SPSiteUrl, out publicDownloadUrl);
-                                    string publicDonloadUrl = string.Empty;
+                                    string publicViewUrl = sharePointClientContext.GeneratePublicURL(clientContext, privateViewURL, SPSiteUrl, out _);
 
                                     #region generating tiny url
 
@@ -869,7 +857,7 @@ namespace ReadSPDocumentLibFileMetadata
                                     string privateDownloadUrl = webClient.DownloadString(uri);
                                     // The public download link is built from the public view link,
                                     // so GeneratePublicURL must run first.
-                                    publicDonloadUrl = sharePointClientContext.GeneratePublicDownloadURL(clientContext, publicViewUrl, SPSiteUrl, publicFileUrlForDownload, out string tinyPublicdownloadUrl);
+                                    publicDownloadUrl = sharePointClientContext.GeneratePublicDownloadURL(clientContext, publicViewUrl, SPSiteUrl, publicFileUrlForDownload, out _);
                                     #endregion
 
                                     #region decide the Access specifier
@@ -882,7 +870,7 @@ namespace ReadSPDocumentLibFileMetadata
                                     if (accessSpecifier.ToLower() == "public")
                                     {
                                         spURL = publicViewUrl;
-                                        ContentURL = publicDonloadUrl;
+                                        ContentURL = publicDownloadUrl;
 
                                     }
                                     if (accessSpecifier.ToLower() == "private")
@@ -904,7 +892,7 @@ namespace ReadSPDocumentLibFileMetadata
                                     dr["PrivateViewURL__c"] = privateViewURL;
                                     dr["PublicViewURL__c"] = publicViewUrl;
                                     dr["PrivateDownloadURL__c"] = privateDownloadUrl;
-                                    dr["PublicDownloadURL__c"] = publicDonloadUrl;
+                                    dr["PublicDownloadURL__c"] = publicDownloadUrl;
                                     dr["LinkedEntity"] = isubfolder;
                                     dr["Contenturl"] = ContentURL;
                                     dr["SHAREPOINTVIEWURL__C"] = spURL;
