@@ -362,21 +362,21 @@ namespace ReadSPDocumentLibFileMetadata
                 
 
                 Console.Write("\n \nPlease enter file Specifier Public or Private: ");
-                string accessSPecifier = Console.ReadLine().Trim();
-                while (string.IsNullOrEmpty(accessSPecifier.Trim()))
+                string selectedAccessSpecifier = Console.ReadLine().Trim();
+                while (string.IsNullOrEmpty(selectedAccessSpecifier.Trim()))
                 {
                     Console.WriteLine("\n Please enter file Specifier Public or Private: ");
-                    accessSPecifier = Console.ReadLine().Trim();
+                    selectedAccessSpecifier = Console.ReadLine().Trim();
                 }
 
-                while (!string.IsNullOrEmpty(accessSPecifier.Trim()))
+                while (!string.IsNullOrEmpty(selectedAccessSpecifier.Trim()))
                 {
                     // Only "public" or "private" in any case ends the loop. Empty input is not
                     // re-checked here, because ReadLine gives an empty string, not null.
-                    if (accessSPecifier.ToLower().Trim() != "public" && accessSPecifier.ToLower().Trim() != "private")
+                    if (selectedAccessSpecifier.ToLower().Trim() != "public" && selectedAccessSpecifier.ToLower().Trim() != "private")
                     {
                         Console.Write("\n Please enter file Specifier Public or Private: ");
-                        accessSPecifier = Console.ReadLine().Trim();
+                        selectedAccessSpecifier = Console.ReadLine().Trim();
                     }
                     else
                     {
@@ -386,10 +386,10 @@ namespace ReadSPDocumentLibFileMetadata
 
                 try
                 {
-                    bool isSPSITEURL = sharePointClientContext.GetSPSiteUrlWithDocumentLibrary(accessSPecifier.ToUpper(), out SPSiteUrl, out SPDocumentLibrary);
-                    accessSpecifier = accessSPecifier;
+                    bool isSPSiteUrl = sharePointClientContext.GetSPSiteUrlWithDocumentLibrary(selectedAccessSpecifier.ToUpper(), out SPSiteUrl, out SPDocumentLibrary);
+                    accessSpecifier = selectedAccessSpecifier;
                     
-                    if (!isSPSITEURL)
+                    if (!isSPSiteUrl)
 
                     {
                         CustomLogging.LogMessage(TracingLevel.ERROR, "Error while generating sharepoint site Url.");
@@ -492,7 +492,7 @@ namespace ReadSPDocumentLibFileMetadata
                                 {
                                     return;
                                 }
-                                ValidateInputFile(inputSubFolder, FileNameinSubfolder, out validFile, out Folder SubFolderNamewithFIlename);
+                                ValidateInputFile(inputSubFolder, FileNameinSubfolder, out validFile, out Folder SubFolderNamewithfileName);
                                 if (validFile == null)
                                 {
                                     Console.WriteLine("Please Enter correct file name with extension: ");
@@ -501,7 +501,7 @@ namespace ReadSPDocumentLibFileMetadata
                                 else
                                 {
                                     Console.WriteLine("Validated File..." + FileNameinSubfolder);
-                                    SubFolderfolderName = SubFolderNamewithFIlename.Name;
+                                    SubFolderfolderName = SubFolderNamewithfileName.Name;
                                     break;
                                 }
                             }
@@ -513,7 +513,7 @@ namespace ReadSPDocumentLibFileMetadata
                     }
                 }
                 // ReadFolderName updates folderName, so it holds the name just entered.
-                ReadFileMetadata(folderName, SubFolderfolderName, FileNameinSubfolder, accessSPecifier);
+                ReadFileMetadata(folderName, SubFolderfolderName, FileNameinSubfolder, selectedAccessSpecifier);
             }
             catch (Exception ex)
             {
@@ -815,13 +815,13 @@ namespace ReadSPDocumentLibFileMetadata
                         #region Files  present in directory
                         if (allFiles.Count > 0)
                         {
-                            int intFleCounter = 0;
+                            int intFileCounter = 0;
 
                             foreach (File fl in files)
                             {
-                                intFleCounter++;
+                                intFileCounter++;
 
-                                Console.WriteLine("Reading #" + intFleCounter + " file: " + fl.Name + "\n");
+                                Console.WriteLine("Reading #" + intFileCounter + " file: " + fl.Name + "\n");
 
                                 try
                                 {
@@ -911,8 +911,8 @@ namespace ReadSPDocumentLibFileMetadata
                                 }
                             }
 
-                            CustomLogging.LogMessage(TracingLevel.INFO, " Total file(s) processed : " + intFleCounter + " from " + isubfolder);
-                            Console.WriteLine(" Total file(s) processed : " + intFleCounter + " from " + folderName + " / " + isubfolder);
+                            CustomLogging.LogMessage(TracingLevel.INFO, " Total file(s) processed : " + intFileCounter + " from " + isubfolder);
+                            Console.WriteLine(" Total file(s) processed : " + intFileCounter + " from " + folderName + " / " + isubfolder);
                             Console.WriteLine("---------------------------------------------------------------------------------------------------");
                         }
                         else
