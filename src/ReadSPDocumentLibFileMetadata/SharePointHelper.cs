@@ -130,8 +130,8 @@ namespace ReadSPDocumentLibFileMetadata
 
                 // The root subfolders must be loaded before verifyFolderonSP can search them.
                 clientContext.Load(sharePointList.RootFolder.Folders);
-                // Every retry call passes 3 and 30000 except lines 375 and 504, which pass 3 and
-                // 3.
+                // Most retry calls pass 3 and 30000. GetClientContext, GeneratePublicURL,
+                // ReadFolderName and the first folder load in readCustomMenu pass 3 and 3.
                 clientContext.ExecuteQueryWithIncrementalRetry(3, 30000);
 
                 Console.WriteLine("\n*****Current settings**** ");
@@ -712,8 +712,8 @@ namespace ReadSPDocumentLibFileMetadata
                     CustomLogging.LogMessage(TracingLevel.INFO, "loding " + inputSubFolderName + "from :" + inputfolderName);
                     FolderCollection Subfolders = folName.Folders;
                     // Subfolders must be loaded before verifyFolderonSP or the loop reads them.
-                    // The collection object taken at line 626 is the same one that gets filled
-                    // here.
+                    // The collection object taken into Subfolders above is the same one that gets
+                    // filled here.
                     clientContext.Load(folName.Folders);
                     clientContext.ExecuteQueryWithIncrementalRetry(3, 30000);
 
@@ -805,8 +805,8 @@ namespace ReadSPDocumentLibFileMetadata
                         }
                        
                         List<File> allFiles = new List<File>();
-                        // The query is copied into a list so Count can be read. The loop at line
-                        // 719 iterates the original sequence, which yields the same files again.
+                        // The query is copied into a list so Count can be read. The loop below
+                        // iterates the original sequence, which yields the same files again.
                         allFiles.AddRange(files);
                         #endregion
                         Console.WriteLine("\nTotal files in :" + folderName + "/" + SFolderName.Name + " = " + allFiles.Count);
@@ -830,7 +830,7 @@ namespace ReadSPDocumentLibFileMetadata
                                     clientContext.Load(fl);
                                     clientContext.ExecuteQueryWithIncrementalRetry(3, 30000);
                                     // Description and Classification are requested by name because
-                                    // the indexer reads them at lines 777-778. A field that was
+                                    // the indexer reads them for the CSV row. A field that was
                                     // not loaded cannot be read from the item.
                                     clientContext.Load(fl.ListItemAllFields, item => item["Description"], item => item["Classification"]);
                                     clientContext.Load(fl.ListItemAllFields);
