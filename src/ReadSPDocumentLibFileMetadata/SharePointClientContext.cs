@@ -126,7 +126,6 @@ namespace ReadSPDocumentLibFileMetadata
                     flag = true;
                     SPDocumentLibrary = ConfigurationManager.AppSettings["SPPrivateDocumentLibrary"];
                 }
-                flag = !string.IsNullOrEmpty(SPSiteUrl) && !string.IsNullOrEmpty(SPDocumentLibrary);
             }
             catch (Exception ex)
             {
